@@ -3,6 +3,8 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 
+namespace Datacutter
+{
 
 
 	public class DataCutter
@@ -320,3 +322,4 @@ using System.Windows.Forms;
 
 
     }
+}
