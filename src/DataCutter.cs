@@ -53,7 +53,6 @@ namespace Datacutter
             int Att_Hd_Count = 0;
             int FileCount = 0;
 
-            int a = buffer_Level;
 
 
             //baseになるファイル
@@ -62,7 +61,7 @@ namespace Datacutter
                 (filename, FileMode.Open, FileAccess.Read);
             BinaryReader br = new BinaryReader(fs);
 
-            byte[] Buffer = new byte[a];
+            byte[] Buffer = new byte[buffer_Level];
 
             //ヘッダを消去している
             bool Att_Hd;
@@ -103,10 +102,10 @@ namespace Datacutter
 
             // i moves by a full block each pass, so offsets in qA assume every Read filled the
             // buffer.
-            for (int i = 0; i < fs.Length; i += a)
+            for (int i = 0; i < fs.Length; i += buffer_Level)
             {
 
-                int readCount = br.Read(Buffer, 0, a);
+                int readCount = br.Read(Buffer, 0, buffer_Level);
                 // ByteCOUNT starts at 1 and is raised before use, so the first block is logged as
                 // 2.
                 ByteCOUNT++;
@@ -277,22 +276,16 @@ namespace Datacutter
         {
 
            if (cmdline == "-wmv") {
-                byte[] T = { 0x30, 0x26, 0xB2, 0x75, 0x8E, 0x66, 0xCF, 0x11, 0xA6, 0xD9, 0x00, 0xAA, 0x00, 0x62, 0xCE, 0x6C };   
-                AttHeader = T;
+                AttHeader = new byte[] { 0x30, 0x26, 0xB2, 0x75, 0x8E, 0x66, 0xCF, 0x11, 0xA6, 0xD9, 0x00, 0xAA, 0x00, 0x62, 0xCE, 0x6C };
                 // This end marker is the same byte sequence as the PNG start signature, so WMV
                 // output stops where PNG data begins.
-                byte[] Ehd = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
-                EndHeader = Ehd;
+                EndHeader = new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
                 kakutyoushi = ".wmv";
             }
             else if (cmdline == "-png")
             {
-                byte[] T = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
-                byte[] Ehd = { 0x00, 0x00, 0x00, 0x00, 0x49, 0x45, 0x4E, 0x44, 0xAE, 0x42, 0x60, 0x82 };
-
-
-                AttHeader = T;
-                EndHeader = Ehd;
+                AttHeader = new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
+                EndHeader = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x49, 0x45, 0x4E, 0x44, 0xAE, 0x42, 0x60, 0x82 };
 
 
                 kakutyoushi = ".png";
@@ -302,8 +295,7 @@ namespace Datacutter
 
                 // OGG sets no EndHeader, so write_Flag stays true and each file runs up to the
                 // next start signature.
-                byte[] T = { 0x4F, 0x67, 0x67, 0x53, 0x00, 0x02, 0x00 };
-                AttHeader = T;
+                AttHeader = new byte[] { 0x4F, 0x67, 0x67, 0x53, 0x00, 0x02, 0x00 };
                
 
                 kakutyoushi = ".ogg";
