@@ -72,11 +72,11 @@ namespace Datacutter
             //ブロックサイズで読み込み。
 
             //カウント用
-            int ByteCOUNT = 1;
+            int BlockCount = 1;
 
             //サイズ判定用に、以前のヘッダを一時保存
-            int qA;
-            int Att_Hd_COUNT_SAVE = 0;
+            int CutPoint;
+            int PrevCutPoint = 0;
 
             //出力ファイル名の番号
             int CreateFileCount = 1;
@@ -100,15 +100,15 @@ namespace Datacutter
             
             }
 
-            // i moves by a full block each pass, so offsets in qA assume every Read filled the
+            // i moves by a full block each pass, so offsets in CutPoint assume every Read filled the
             // buffer.
             for (int i = 0; i < fs.Length; i += buffer_Level)
             {
 
                 int readCount = br.Read(Buffer, 0, buffer_Level);
-                // ByteCOUNT starts at 1 and is raised before use, so the first block is logged as
+                // BlockCount starts at 1 and is raised before use, so the first block is logged as
                 // 2.
-                ByteCOUNT++;
+                BlockCount++;
 
                 //バッファサイズ分チェックする
                 for (n = 0; n < readCount; )
@@ -182,15 +182,15 @@ namespace Datacutter
 
 
                         //切れ目をチェック
-                        qA = i + n - FAS.AttHeader.Length + 1;
+                        CutPoint = i + n - FAS.AttHeader.Length + 1;
 
                         //切れ目が保存されているここではひとつ前の切れ目
-                        int saveqA = qA - Att_Hd_COUNT_SAVE;
-                        Att_Hd_COUNT_SAVE = qA;
+                        int FileSize = CutPoint - PrevCutPoint;
+                        PrevCutPoint = CutPoint;
 
                         if (IndexFileCreate)
                         {
-                            WriteString = string.Format("{0},{1},{2},{3}\n", FileCount, ByteCOUNT, qA, saveqA);
+                            WriteString = string.Format("{0},{1},{2},{3}\n", FileCount, BlockCount, CutPoint, FileSize);
                             Writer.Write(WriteString);
                         }
 
