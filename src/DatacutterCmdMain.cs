@@ -7,8 +7,8 @@ class DatacutterCmdMain
     {
         DataCutter         _DC = new DataCutter();
         int                _lmt = 4096;
-        bool               _prelFlag = true;
-        bool               _Cypher = false;
+        bool               _idxFlag = true;
+        bool               _cutFlag = false;
         // 引数無しHelp出力
         if (args.Length == 0) _DC.help();
         else if(args.Length < 3) _DC.help();        // 転記対象なしはHelp出力
@@ -18,14 +18,13 @@ class DatacutterCmdMain
                 // args[2] must parse as an int or Convert.ToInt32 throws and the tool stops; with
                 // exactly three arguments the 4096 default stays.
                 _lmt = Convert.ToInt32(args[2]);
-                // Any flag other than -e or -f prints help but processing still continues, with
-                // plain output.
-                if (args[3] == "-e") _Cypher = true;
-                else if (args[3] == "-f") _Cypher = false;
+                // Any flag other than -e or -f prints help, which ends the process.
+                if (args[3] == "-e") _cutFlag = true;
+                else if (args[3] == "-f") _cutFlag = false;
                 else _DC.help();
             }
             FileAttributeSet _FA = new FileAttributeSet(args[0]);
-            // Help is printed on a layout error, yet the cut still runs with this attribute set.
+            // An unknown type prints help, which ends the process.
             if (_FA.ERR)  _DC.help();
             // トレース開始
             int start = Environment.TickCount;
@@ -34,10 +33,10 @@ class DatacutterCmdMain
                                     args[1]     // 転記対象ファイル名
                                     , _FA       // 転記情報
                                     , _lmt      // バッファ限界サイズ
-                                    , _Cypher   // 対象暗号TimeFlag
-                                    , _prelFlag // 元CR長TrimFlag
-                                    , null      // TimeStamp
-                                    , null      // 転記対象ファイル フルパス
+                                    , _cutFlag  // 分割処理実行
+                                    , _idxFlag  // インデックスファイル作成
+                                    , null      // 出力ファイル名 (指定なし)
+                                    , null      // 出力ディレクトリ (指定なし)
                                  );
             // トレース終了
             int end = Environment.TickCount;
